@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -81,7 +82,7 @@ namespace Evvivo.Vr24Importer
 		public double[] GetDoubleValues()
 		{
 			return (from s in GetCommaSeparatedDataValues()
-				select Convert.ToDouble(s)).ToArray();
+				select Convert.ToDouble(s, CultureInfo.InvariantCulture)).ToArray();
 		}
 
 		public string[] GetCommaSeparatedDataValues()

@@ -124,7 +124,7 @@ namespace Evvivo.Vr24Importer
 						}
 						// Trigger time is seconds since 1980-01-01. The date is month-day-year
 						// with hundredths of a second, for example "03-15-2020 12:00:00.50".
-						double triggerTime = (DateTime.ParseExact(string.Format("{0} {1}", vr24Header.Date, vr24Header.Time), "MM-dd-yyyy HH:mm:ss.ff", DateTimeFormatInfo.CurrentInfo, DateTimeStyles.None) - new DateTime(1980, 1, 1)).TotalSeconds;
+						double triggerTime = (DateTime.ParseExact(string.Format("{0} {1}", vr24Header.Date, vr24Header.Time), "MM-dd-yyyy HH:mm:ss.ff", CultureInfo.InvariantCulture, DateTimeStyles.None) - new DateTime(1980, 1, 1)).TotalSeconds;
 						for (int i = 0; i < vr24Header.ChannnelCount; i++)
 						{
 							string text = vr24Header.ChannelNames[i];
@@ -141,8 +141,8 @@ namespace Evvivo.Vr24Importer
 								DeltaX = 1.0 / Convert.ToInt32(vr24Header.Rate),
 								SlopeY = Convert.ToDouble(vr24Header.Slopes[i]),
 								FileName = filePath,
-								OffsetX = Convert.ToDouble(vr24Header.OffsetX),
-								OffsetY = Convert.ToDouble(vr24Header.OffsetYs[i]),
+								OffsetX = Convert.ToDouble(vr24Header.OffsetX, CultureInfo.InvariantCulture),
+								OffsetY = Convert.ToDouble(vr24Header.OffsetYs[i], CultureInfo.InvariantCulture),
 								TriggerTime = triggerTime,
 								UnitX = vr24Header.UnitX.CutLeftString(256, currentEncoding),
 								UnitY = vr24Header.UnitYs[i].CutLeftString(256, currentEncoding),

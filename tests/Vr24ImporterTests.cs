@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -105,6 +106,30 @@ namespace Evvivo.Vr24Importer.Tests
 
 			Assert.Equal(new[] { 100.5f, -99.5f }, importer.GetSamplingData(1));
 			Assert.Equal(new[] { 139999f, -140001f }, importer.GetSamplingData(3));
+		}
+
+		[Theory]
+		[InlineData("de-DE")]
+		[InlineData("th-TH")]
+		public void ReadsTheHeaderAlikeInAnyCulture(string culture)
+		{
+			string path = WritePair(2, new[] { 1000, 7, 3 }, "NUM_SAMPS 1", "X_OFFSET 0.25") + ".hdr";
+			CultureInfo current = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo(culture);
+			try
+			{
+				Assert.True(importer.LoadData(path));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = current;
+			}
+
+			FamosDataEx data = importer.GetEnabledFamosData()[0];
+			Assert.Equal(0.25, data.OffsetX);
+			Assert.Equal((new DateTime(2020, 3, 15, 12, 0, 0, 500) - new DateTime(1980, 1, 1)).TotalSeconds, data.TriggerTime);
+			Assert.Equal(new[] { 1.5f }, importer.GetSamplingData(1));
+			Assert.Equal(new[] { 5f }, importer.GetSamplingData(3));
 		}
 
 		[Fact]
