@@ -36,7 +36,7 @@ namespace Evvivo.Vr24Importer
 
 		public string[] OffsetYs { get; set; }
 
-		public int ChannnelCount { get; set; }
+		public int ChannelCount { get; set; }
 
 		public uint SamplingCount { get; set; }
 

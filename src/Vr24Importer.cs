@@ -81,7 +81,7 @@ namespace Evvivo.Vr24Importer
 								vr24Header.Comment = vr24Header.GetDatasLine();
 								break;
 							case "NUM_SERIES":
-								vr24Header.ChannnelCount = Convert.ToInt32(vr24Header.GetDatasValue());
+								vr24Header.ChannelCount = Convert.ToInt32(vr24Header.GetDatasValue());
 								break;
 							case "STORAGE_MODE":
 								vr24Header.StorageMode = vr24Header.GetDatasValue();
@@ -108,13 +108,13 @@ namespace Evvivo.Vr24Importer
 						}
 						CheckFixedValue(vr24Header);
 						// Throws NullReferenceException instead when no SERIES line was read.
-						if (vr24Header.ChannnelCount != vr24Header.ChannelNames.Length)
+						if (vr24Header.ChannelCount != vr24Header.ChannelNames.Length)
 						{
 							throw new ArgumentException("Number of channels do not match.");
 						}
 						// Size of one interleaved frame, one sample per channel: 8 channels of
 						// INTEGER give 16 bytes.
-						long frameSize = (long)vr24Header.ChannnelCount * GetSampleSize(vr24Header.FileType);
+						long frameSize = (long)vr24Header.ChannelCount * GetSampleSize(vr24Header.FileType);
 						// Rejects a header claiming more frames than the data file holds, before
 						// arrays are sized from it. With 16-byte frames and a 1600-byte file, at
 						// most 100 samples pass.
@@ -125,7 +125,7 @@ namespace Evvivo.Vr24Importer
 						// Trigger time is seconds since 1980-01-01. The date is month-day-year
 						// with hundredths of a second, for example "03-15-2020 12:00:00.50".
 						double triggerTime = (DateTime.ParseExact(string.Format("{0} {1}", vr24Header.Date, vr24Header.Time), "MM-dd-yyyy HH:mm:ss.ff", CultureInfo.InvariantCulture, DateTimeStyles.None) - new DateTime(1980, 1, 1)).TotalSeconds;
-						for (int i = 0; i < vr24Header.ChannnelCount; i++)
+						for (int i = 0; i < vr24Header.ChannelCount; i++)
 						{
 							string text = vr24Header.ChannelNames[i];
 							// CAN and GPS channels are still read to keep the frame layout but are
@@ -206,7 +206,7 @@ namespace Evvivo.Vr24Importer
 			// in that order.
 			for (int i = 0; i < header.SamplingCount; i++)
 			{
-				for (int j = 0; j < header.ChannnelCount; j++)
+				for (int j = 0; j < header.ChannelCount; j++)
 				{
 					Vr24Data vr24Data = famosDatas[j];
 					// Physical value = raw × slope + offset; raw 1000 with slope 0.001 and offset
