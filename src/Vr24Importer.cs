@@ -127,16 +127,16 @@ namespace Evvivo.Vr24Importer
 						double triggerTime = (DateTime.ParseExact(string.Format("{0} {1}", vr24Header.Date, vr24Header.Time), "MM-dd-yyyy HH:mm:ss.ff", CultureInfo.InvariantCulture, DateTimeStyles.None) - new DateTime(1980, 1, 1)).TotalSeconds;
 						for (int i = 0; i < vr24Header.ChannelCount; i++)
 						{
-							string text = vr24Header.ChannelNames[i];
+							string channelName = vr24Header.ChannelNames[i];
 							// CAN and GPS channels are still read to keep the frame layout but are
 							// not handed on.
-							bool flag = text != "CAN" && text != "GPS";
+							bool channelEnabled = channelName != "CAN" && channelName != "GPS";
 							Encoding currentEncoding = sr.CurrentEncoding;
 							famosDatas.Add(new Vr24Data
 							{
-								ChannelEnabled = flag,
+								ChannelEnabled = channelEnabled,
 								ChannelId = i + 1,
-								ChannelName = text.CutLeftString(256, currentEncoding),
+								ChannelName = channelName.CutLeftString(256, currentEncoding),
 								Comment = vr24Header.Comment.CutLeftString(256, currentEncoding),
 								DeltaX = 1.0 / Convert.ToInt32(vr24Header.Rate),
 								SlopeY = Convert.ToDouble(vr24Header.Slopes[i]),
@@ -181,17 +181,17 @@ namespace Evvivo.Vr24Importer
 
 		public float[] GetSamplingData(int channelId)
 		{
-			return (from enabledFamosData in famosDatas
-				where enabledFamosData.ChannelId == channelId
-				select enabledFamosData.SamplingDatas).FirstOrDefault();
+			return (from famosData in famosDatas
+				where famosData.ChannelId == channelId
+				select famosData.SamplingDatas).FirstOrDefault();
 		}
 
 		public void LoadSamplingData(BinaryReader br, Vr24Header header)
 		{
-			Func<int> func;
+			Func<int> readSample;
 			if (header.FileType == "LONG")
 			{
-				func = () => br.ReadInt32();
+				readSample = () => br.ReadInt32();
 			}
 			else
 			{
@@ -199,7 +199,7 @@ namespace Evvivo.Vr24Importer
 				{
 					throw new InvalidDataException($"Invalid file type.[{header.FileType}]");
 				}
-				func = () => br.ReadInt16();
+				readSample = () => br.ReadInt16();
 			}
 			// Samples are interleaved: each frame holds one value per channel in header order. So
 			// famosDatas index j must match channel j, which holds because LoadData adds channels
@@ -211,7 +211,7 @@ namespace Evvivo.Vr24Importer
 					Vr24Data vr24Data = famosDatas[j];
 					// Physical value = raw × slope + offset; raw 1000 with slope 0.001 and offset
 					// 0.5 gives 1.5.
-					vr24Data.SamplingDatas[i] = (float)((double)func() * vr24Data.SlopeY + vr24Data.OffsetY);
+					vr24Data.SamplingDatas[i] = (float)((double)readSample() * vr24Data.SlopeY + vr24Data.OffsetY);
 				}
 			}
 		}
