@@ -55,7 +55,7 @@ namespace Evvivo.Vr24Importer
 			lineData = sr.ReadLine();
 			// Splits on single spaces, so a repeated space yields empty fields and shifts value
 			// positions.
-			datas = lineData?.Split(new char[1] { ' ' });
+			datas = lineData?.Split(' ');
 			Keyword = datas?.First();
 		}
 
@@ -87,7 +87,7 @@ namespace Evvivo.Vr24Importer
 
 		public string[] GetCommaSeparatedDataValues()
 		{
-			return GetDatasValue().Split(new char[1] { ',' });
+			return GetDatasValue().Split(',');
 		}
 	}
 }

@@ -138,8 +138,8 @@ namespace Evvivo.Vr24Importer
 								ChannelId = i + 1,
 								ChannelName = channelName.CutLeftString(256, currentEncoding),
 								Comment = vr24Header.Comment.CutLeftString(256, currentEncoding),
-								DeltaX = 1.0 / Convert.ToInt32(vr24Header.Rate),
-								SlopeY = Convert.ToDouble(vr24Header.Slopes[i]),
+								DeltaX = 1.0 / vr24Header.Rate,
+								SlopeY = vr24Header.Slopes[i],
 								FileName = filePath,
 								OffsetX = Convert.ToDouble(vr24Header.OffsetX, CultureInfo.InvariantCulture),
 								OffsetY = Convert.ToDouble(vr24Header.OffsetYs[i], CultureInfo.InvariantCulture),
@@ -169,7 +169,7 @@ namespace Evvivo.Vr24Importer
 
 		public int EnabledFamosDataCount()
 		{
-			return famosDatas.Count((Vr24Data x) => x.ChannelEnabled);
+			return famosDatas.Count(x => x.ChannelEnabled);
 		}
 
 		public FamosDataEx[] GetEnabledFamosData()
@@ -195,7 +195,7 @@ namespace Evvivo.Vr24Importer
 			}
 			else
 			{
-				if (!(header.FileType == "INTEGER"))
+				if (header.FileType != "INTEGER")
 				{
 					throw new InvalidDataException($"Invalid file type.[{header.FileType}]");
 				}
@@ -211,7 +211,7 @@ namespace Evvivo.Vr24Importer
 					Vr24Data vr24Data = famosDatas[j];
 					// Physical value = raw × slope + offset; raw 1000 with slope 0.001 and offset
 					// 0.5 gives 1.5.
-					vr24Data.SamplingDatas[i] = (float)((double)readSample() * vr24Data.SlopeY + vr24Data.OffsetY);
+					vr24Data.SamplingDatas[i] = (float)(readSample() * vr24Data.SlopeY + vr24Data.OffsetY);
 				}
 			}
 		}
